@@ -82,9 +82,16 @@ namespace OrdemDoArtesao
         private static bool CanRun(out object player)
         {
             player = ReflectionTools.GetStatic(ReflectionTools.FindType("Player"), "m_localPlayer");
-            if (Plugin.Instance == null || !Plugin.Instance.Enabled.Value || player == null) return false;
+            if (Plugin.Instance == null || player == null) return false;
+            if (!Plugin.Instance.Enabled.Value)
+            {
+                Plugin.Log?.LogInfo("A organizacao esta desligada nas configuracoes (Enabled).");
+                return false;
+            }
             object teleporting = ReflectionTools.Invoke(player, "IsTeleporting");
-            return !(teleporting is bool && (bool)teleporting);
+            if (!(teleporting is bool && (bool)teleporting)) return true;
+            Plugin.Log?.LogInfo("O jogador esta se teleportando; organizacao ignorada.");
+            return false;
         }
 
         /// <summary>

@@ -1,0 +1,8 @@
+namespace OrdemDoArtesao
+{
+    internal enum OrganizeMode
+    {
+        Alphabetical,
+        Stacks
+    }
+}
