@@ -93,6 +93,7 @@ namespace OrdemDoArtesao.Example
             Console.WriteLine("chest: " + Host.Grid(host.Chest.GetInventory()));
             Console.WriteLine("recipes: " + host.Recipes());
             Console.WriteLine("buttons: " + host.Labels());
+            Console.WriteLine("search: [" + host.SearchField.text + "]");
         }
     }
 }

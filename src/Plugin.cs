@@ -48,7 +48,7 @@ namespace OrdemDoArtesao
             Hook("InventoryGui", "UpdateRecipeList", typeof(void), nameof(AfterRecipeList));
             Hook("InventoryGui", "Hide", typeof(void), nameof(AfterHide));
             Hook("ItemDrop+ItemData", "GetTooltip", typeof(string), nameof(AfterTooltip));
-            Log.LogInfo("Ordem do Artesao carregado.");
+            Log?.LogInfo("Ordem do Artesao carregado.");
         }
 
         private void Update()
@@ -100,7 +100,7 @@ namespace OrdemDoArtesao
                 BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                 .Where(method => method.Name == methodName && method.ReturnType == returnType).ToArray();
             foreach (MethodInfo target in targets) _harmony.Patch(target, postfix: hook);
-            if (targets.Length == 0) Log.LogWarning("Metodo do jogo nao encontrado: " + typeName + "." + methodName);
+            if (targets.Length == 0) Log?.LogWarning("Metodo do jogo nao encontrado: " + typeName + "." + methodName);
         }
 
         private static void AfterRecipeList(object __instance)

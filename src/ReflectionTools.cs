@@ -17,7 +17,7 @@ namespace OrdemDoArtesao
     {
         private const BindingFlags InstanceFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         private const BindingFlags StaticFlags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-        private static readonly Dictionary<string, Type> _typeCache = new Dictionary<string, Type>();
+        private static readonly Dictionary<string, Type> TypeCache = new Dictionary<string, Type>();
 
         /// <summary>
         /// Searches every loaded assembly for the full name (nested types as "Outer+Inner"). Only
@@ -25,12 +25,12 @@ namespace OrdemDoArtesao
         /// </summary>
         internal static Type FindType(string fullName)
         {
-            lock (_typeCache)
+            lock (TypeCache)
             {
-                if (_typeCache.TryGetValue(fullName, out Type cached)) return cached;
+                if (TypeCache.TryGetValue(fullName, out Type cached)) return cached;
                 Type type = AppDomain.CurrentDomain.GetAssemblies()
                     .Select(assembly => assembly.GetType(fullName, false)).FirstOrDefault(found => found != null);
-                if (type != null) _typeCache[fullName] = type;
+                if (type != null) TypeCache[fullName] = type;
                 return type;
             }
         }

@@ -26,9 +26,12 @@ namespace OrdemDoArtesao.Tests
         public void CategoryButtonCyclesTheFilter()
         {
             Host.Click("FiltroCategoria");
+            string weapons = Host.Labels() + " " + Host.Recipes();
+            for (int click = 0; click < 6; click++) Host.Click("FiltroCategoria");
 
-            Assert.Contains("FiltroCategoria: Armas", Host.Labels());
-            Assert.Equal("Clava, Arco, Flecha", Host.Recipes());
+            Assert.EndsWith("FiltroCategoria: Armas, OrdemReceitas: Padrão Clava, Arco, Flecha", weapons);
+            Assert.Contains("FiltroCategoria: Todos", Host.Labels());
+            Assert.Equal(GameOrder, Host.Recipes());
         }
 
         [Fact]

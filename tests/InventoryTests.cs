@@ -88,6 +88,22 @@ namespace OrdemDoArtesao.Tests
         }
 
         [Fact]
+        public void KeysDoNothingWhileTheInventoryIsClosedOrTheSearchHasFocus()
+        {
+            Host.Give(PlayerInventory, "Wood", 10, 7, 3);
+            Host.Press("F6");
+            Host.Open(false);
+            Host.SearchField.ActivateInputField();
+            Host.Press("F6");
+            Host.SearchField.DeactivateInputField();
+            string untouched = PlayerGrid;
+            Host.Press("F6");
+
+            Assert.Equal("(7,3) Wood x10", untouched);
+            Assert.Equal("(0,1) Wood x10", PlayerGrid);
+        }
+
+        [Fact]
         public void StacksMergeOnlyWhenQualityCrafterAndCustomDataMatch()
         {
             Host.Give(PlayerInventory, "Wood", 10, 0, 1);

@@ -13,14 +13,10 @@ namespace BepInEx
     {
         public BepInPlugin(string GUID, string Name, string Version)
         {
-            this.GUID = GUID;
             this.Name = Name;
-            this.Version = new Version(Version);
         }
 
-        public string GUID { get; }
         public string Name { get; }
-        public Version Version { get; }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour

@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None,
         L,
         F6,
         F7,
