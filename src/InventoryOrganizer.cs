@@ -12,7 +12,7 @@ namespace OrdemDoArtesao
         private static readonly object CacheLock = new object();
         private static readonly Dictionary<System.Type, PositionAccessor> PositionAccessors = new Dictionary<System.Type, PositionAccessor>();
         private static readonly Dictionary<System.Type, ChangeNotifier> ChangeNotifiers = new Dictionary<System.Type, ChangeNotifier>();
-        private static readonly StringComparer DisplayNameComparer = StringComparer.CurrentCultureIgnoreCase;
+        internal static readonly StringComparer DisplayNameComparer = StringComparer.CurrentCultureIgnoreCase;
         private static readonly StringComparer InternalIdComparer = StringComparer.OrdinalIgnoreCase;
         private sealed class SortEntry
         {

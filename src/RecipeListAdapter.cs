@@ -8,8 +8,6 @@ namespace OrdemDoArtesao
 {
     internal static class RecipeListAdapter
     {
-        private static readonly StringComparer DisplayNameComparer = StringComparer.CurrentCultureIgnoreCase;
-
         private sealed class Entry
         {
             internal object Recipe;
@@ -65,10 +63,10 @@ namespace OrdemDoArtesao
             // OrderBy is stable, so equal entries keep the game's order.
             switch (sort)
             {
-                case CraftSortMode.NameAscending: return entries.OrderBy(entry => entry.DisplayName, DisplayNameComparer);
-                case CraftSortMode.NameDescending: return entries.OrderByDescending(entry => entry.DisplayName, DisplayNameComparer);
-                case CraftSortMode.Category: return entries.OrderBy(entry => entry.Category).ThenBy(entry => entry.DisplayName, DisplayNameComparer);
-                case CraftSortMode.Weight: return entries.OrderBy(entry => entry.Weight).ThenBy(entry => entry.DisplayName, DisplayNameComparer);
+                case CraftSortMode.NameAscending: return entries.OrderBy(entry => entry.DisplayName, InventoryOrganizer.DisplayNameComparer);
+                case CraftSortMode.NameDescending: return entries.OrderByDescending(entry => entry.DisplayName, InventoryOrganizer.DisplayNameComparer);
+                case CraftSortMode.Category: return entries.OrderBy(entry => entry.Category).ThenBy(entry => entry.DisplayName, InventoryOrganizer.DisplayNameComparer);
+                case CraftSortMode.Weight: return entries.OrderBy(entry => entry.Weight).ThenBy(entry => entry.DisplayName, InventoryOrganizer.DisplayNameComparer);
                 default: return entries;
             }
         }
