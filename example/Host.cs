@@ -48,7 +48,7 @@ namespace OrdemDoArtesao.Example
         public Host(int playerRows = 4)
         {
             HostFrame.Clear();
-            Localization.instance = new Localization(ItemKinds.Select(row => row.Split('|')).ToDictionary(row => row[1], row => row[2]));
+            Localization.instance = new Localization(_kinds.Values.ToDictionary(row => row[1], row => row[2]));
             Player = Player.m_localPlayer = new Player(playerRows);
             foreach (string id in _kinds.Keys) Player.m_knownRecipes.Add(new Recipe { m_item = NewItem(id, 1) });
             Gui = new GameObject("InventoryGui", typeof(RectTransform)).AddComponent<InventoryGui>();
