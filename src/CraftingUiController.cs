@@ -149,10 +149,11 @@ namespace OrdemDoArtesao
         private static void CreateControls(object gui)
         {
             RectTransform recipeRoot = ReflectionTools.AsRectTransform(ReflectionTools.Get(gui, "m_recipeListRoot"));
-            _listRect = recipeRoot == null ? null : recipeRoot.parent as RectTransform;
-            RectTransform recipePanel = _listRect == null ? null : _listRect.parent as RectTransform;
-            if (_listRect == null || recipePanel == null)
+            RectTransform listRect = recipeRoot == null ? null : recipeRoot.parent as RectTransform;
+            RectTransform recipePanel = listRect == null ? null : listRect.parent as RectTransform;
+            if (listRect == null || recipePanel == null)
                 throw new MissingMemberException("A area da lista de receitas nao foi encontrada.");
+            _listRect = listRect;
 
             // Saved before shrinking so Dispose can put the list back. The scroll offset below is
             // saved only when _scrollRect stays non-null, and Dispose restores it only then.

@@ -1,3 +1,4 @@
+using UnityEngine;
 using Xunit;
 
 namespace OrdemDoArtesao.Tests
@@ -113,6 +114,19 @@ namespace OrdemDoArtesao.Tests
 
             Assert.Equal(string.Empty, Host.SearchField.text);
             Assert.Equal(GameOrder, Host.Recipes());
+        }
+
+        [Fact]
+        public void FailedBuildLeavesTheListAreaAsItWas()
+        {
+            InventoryGui other = new GameObject("OtherGui", typeof(RectTransform)).AddComponent<InventoryGui>();
+            RectTransform listArea = (RectTransform)other.m_recipeListRoot.parent;
+            listArea.SetParent(new GameObject("PlainParent").transform, false);
+            listArea.offsetMax = new Vector2(0f, -60f);
+            Host.Frame();
+
+            Assert.Equal(-60f, listArea.offsetMax.y);
+            Assert.Contains("Os controles do crafting nao puderam ser criados", Log);
         }
     }
 }
