@@ -183,8 +183,8 @@ namespace OrdemDoArtesao
             }
             else _scrollRect = null;
 
-            object recipeName = ReflectionTools.Get(ReflectionTools.Get(gui, "m_recipeName"), "font");
-            _input = CreateSearchInput(row, recipeName);
+            object font = ReflectionTools.Get(ReflectionTools.Get(gui, "m_recipeName"), "font");
+            _input = CreateSearchInput(row, font);
             // The search field fills the left 52% of the row. The two buttons take 52–76% and
             // 76–100%.
             SetStretch((RectTransform)_input.transform, 0f, 0.52f, 0f, -4f);
