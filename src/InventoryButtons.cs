@@ -120,16 +120,15 @@ namespace OrdemDoArtesao
             grid.GetWorldCorners(corners);
             // corners[2] is the grid's top-right corner, converted into the parent's local space.
             Vector3 localTopRight = parent.InverseTransformPoint(corners[2]);
-            const float width = ButtonWidth;
             button.anchorMin = Vector2.zero;
             button.anchorMax = Vector2.zero;
             button.pivot = new Vector2(1f, 0f);
-            button.sizeDelta = new Vector2(width, ButtonHeight);
+            button.sizeDelta = new Vector2(ButtonWidth, ButtonHeight);
             // Anchoring at the parent's bottom-left means subtracting rect.xMin and yMin to turn a
             // pivot-relative point into an anchor-relative one. With pivot (1,0) the button's
             // bottom-right meets the grid's top-right, shifted left by 68 per index plus the
             // configured offsets.
-            button.anchoredPosition = new Vector2(localTopRight.x - parent.rect.xMin - indexFromRight * (width + Gap) + Plugin.Instance.PlayerButtonsOffsetX.Value,
+            button.anchoredPosition = new Vector2(localTopRight.x - parent.rect.xMin - indexFromRight * (ButtonWidth + Gap) + Plugin.Instance.PlayerButtonsOffsetX.Value,
                 localTopRight.y - parent.rect.yMin + Plugin.Instance.PlayerButtonsOffsetY.Value);
             button.localScale = Vector3.one;
         }
