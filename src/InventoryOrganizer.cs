@@ -10,8 +10,8 @@ namespace OrdemDoArtesao
     internal static class InventoryOrganizer
     {
         private static readonly object CacheLock = new object();
-        private static readonly Dictionary<System.Type, PositionAccessor> PositionAccessors = new Dictionary<System.Type, PositionAccessor>();
-        private static readonly Dictionary<System.Type, ChangeNotifier> ChangeNotifiers = new Dictionary<System.Type, ChangeNotifier>();
+        private static readonly Dictionary<Type, PositionAccessor> PositionAccessors = new Dictionary<Type, PositionAccessor>();
+        private static readonly Dictionary<Type, ChangeNotifier> ChangeNotifiers = new Dictionary<Type, ChangeNotifier>();
         internal static readonly StringComparer DisplayNameComparer = StringComparer.CurrentCultureIgnoreCase;
         private static readonly StringComparer InternalIdComparer = StringComparer.OrdinalIgnoreCase;
         private sealed class SortEntry
@@ -372,7 +372,7 @@ namespace OrdemDoArtesao
         /// <summary>
         /// Cached per item type under a lock. A type without m_gridPos throws.
         /// </summary>
-        private static PositionAccessor GetPositionAccessor(System.Type itemType)
+        private static PositionAccessor GetPositionAccessor(Type itemType)
         {
             lock (CacheLock)
             {
@@ -388,7 +388,7 @@ namespace OrdemDoArtesao
                 return accessor;
             }
         }
-        private static ChangeNotifier GetChangeNotifier(System.Type inventoryType)
+        private static ChangeNotifier GetChangeNotifier(Type inventoryType)
         {
             lock (CacheLock)
             {

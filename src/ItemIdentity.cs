@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -12,15 +13,15 @@ namespace OrdemDoArtesao
         /// </summary>
         internal static bool IsItemData(object value)
         {
-            System.Type type = value == null ? null : value.GetType();
+            Type type = value == null ? null : value.GetType();
             if (type == null) return false;
             lock (TypeCacheLock)
                 if (ItemDataTypeCache.TryGetValue(type, out bool cached)) return cached;
-            System.Type current = type;
+            Type current = type;
             bool result = false;
             while (current != null)
             {
-                if (System.String.Equals(current.FullName, "ItemDrop+ItemData", System.StringComparison.Ordinal))
+                if (string.Equals(current.FullName, "ItemDrop+ItemData", StringComparison.Ordinal))
                 {
                     result = true;
                     break;
@@ -41,7 +42,7 @@ namespace OrdemDoArtesao
             internal static readonly ItemMetadata Empty = new ItemMetadata { NameToken = string.Empty, InternalId = string.Empty, Category = ItemCategory.Other };
         }
         private static readonly object TypeCacheLock = new object();
-        private static readonly Dictionary<System.Type, bool> ItemDataTypeCache = new Dictionary<System.Type, bool>();
+        private static readonly Dictionary<Type, bool> ItemDataTypeCache = new Dictionary<Type, bool>();
         /// <summary>
         /// Keyed by item instance identity, and entries go away once the item is collected.
         /// Metadata is built once per instance, so later changes to its shared data or drop prefab
